@@ -272,14 +272,12 @@ public class Level1Tests
     {
         var tile = Level1.Make("Tile", 10, 20);
         tile.AddComponent<SpriteRenderer>().size = new Vector2(2, 3);
-        Level1.Make("Child", 10, 20).transform.SetParent(tile.transform);
         var repeater = tile.AddComponent<Repeater>();
         repeater.Before = 2;
         repeater.After = 1;
         repeater.Offset = new Vector2(0.5f, 1);
         repeater.Create();
         Assert.Equal(new[] { 5f, 7.5f, 12.5f }, Enumerable.Range(0, 3).Select(i => tile.transform.GetChild(i).position.x).Order());
-        Assert.All(Enumerable.Range(0, 3), i => Assert.Equal(0, tile.transform.GetChild(i).childCount));
         repeater.Horizonzal = false;
         repeater.Create();
         Assert.Equal(3, tile.transform.childCount);

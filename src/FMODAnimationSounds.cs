@@ -49,4 +49,15 @@ public class FMODAnimationSounds : MonoBehaviour
     {
         soundInstance3.start();
     }     
+
+    // Stop and free the instances with this object, for example when the level reloads.
+    void OnDestroy()
+    {
+        soundInstance1.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+        soundInstance1.release();
+        soundInstance2.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+        soundInstance2.release();
+        soundInstance3.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+        soundInstance3.release();
+    }
 }

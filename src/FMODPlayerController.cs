@@ -77,4 +77,12 @@ public class FMODPlayerController : MonoBehaviour
         else
             reverbInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
     }
+
+    void OnDestroy()
+    {
+        musicInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+        musicInstance.release();
+        reverbInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+        reverbInstance.release();
+    }
 }

@@ -36,6 +36,7 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj)
         {
             var gameObject = (GameObject)obj;
+            gameObject.SendMessage("OnDestroy");
             foreach (var child in gameObject.transform.children.ToArray())
                 DestroyImmediate(child.gameObject);
             gameObject.transform.SetParent(null);

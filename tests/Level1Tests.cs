@@ -167,6 +167,8 @@ public class Level1Tests
         Assert.True(animator.GetBool("IsDead"));
         text = Run("wait 180");
         Assert.Contains("Level1 loaded", text);
+        Assert.Contains("FMOD stop event:/Monster/Attack", text);
+        Assert.Contains("FMOD stop event:/Music/Level", text);
         Assert.NotSame(player, Level1.Player);
         Assert.Equal(660, Level1.Player.transform.position.x);
     }
